@@ -475,6 +475,7 @@ namespace MonstrosDoRio
                 return;
             }
             jogador.RaiseSkill(Skills.SkillType.Fishing, 1.15f);
+            LimparCena();
             textoAviso = "You caught: " + ganhos + ".";
             Avisar(textoAviso, true);
             fase = Fase.Aviso;
