@@ -118,15 +118,15 @@ public class Attack
 {
     public Humanoid m_character;
 
+    /// <summary>
+    /// An attack starts with any item in hand; the stand-in's items take no ammo.
+    /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public bool Start()
     {
-        return m_character.RightItem != null && HaveAmmo();
+        return m_character.RightItem != null;
     }
 
-    /// <summary>
-    /// The stand-in's items take no ammo, so any attacker has what it needs.
-    /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public bool HaveAmmo()
     {
