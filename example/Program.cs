@@ -11,7 +11,7 @@ namespace Example
     /// </summary>
     public static class Program
     {
-        private const float Step = 0.02f;
+        public const float Step = 0.02f;
 
         public static void Main(string[] args)
         {
@@ -33,18 +33,15 @@ namespace Example
             player.transform.rotation = Quaternion.Euler(0f, 90f, 0f);
             Click();
             PrintScreen();
-            for (int i = 0; i < 500 && !Shows("!"); i++) Engine.RunFrame(Step);
+            WaitForBite();
             PrintScreen();
             Print("Hold the left button to hook.");
             Engine.Held.Add(KeyCode.Mouse0);
             Engine.RunFrame(Step);
             PrintScreen();
-            // Holds while the fish's square, the last box drawn, is above the green bar's middle.
             while (Shows("Hold the left button to rise. Release to fall."))
             {
-                Rect fish = Boxes()[Boxes().Count - 1].rect;
-                Rect green = Boxes().Find(box => box.color.r == 0.45f && box.color.g == 0.78f).rect;
-                if (fish.y + fish.height * 0.5f < green.y + green.height * 0.5f) Engine.Held.Add(KeyCode.Mouse0);
+                if (FishAboveBar()) Engine.Held.Add(KeyCode.Mouse0);
                 else Engine.Held.Remove(KeyCode.Mouse0);
                 Engine.RunFrame(Step);
             }
@@ -60,7 +57,7 @@ namespace Example
             Print("Left in the scene: " + (left.Count == 0 ? "nothing" : string.Join(", ", left)));
         }
 
-        private static void Click()
+        public static void Click()
         {
             Engine.Held.Add(KeyCode.Mouse0);
             Engine.RunFrame(Step);
@@ -79,14 +76,28 @@ namespace Example
             Print("On screen: " + string.Join(" | ", texts));
         }
 
-        private static bool Shows(string text)
+        public static bool Shows(string text)
         {
             return Engine.Drawn.Exists(drawing => drawing.text == text);
         }
 
-        private static List<Drawing> Boxes()
+        /// <summary>
+        /// Runs frames until the bite's "!" is drawn, for up to 10 seconds.
+        /// </summary>
+        public static void WaitForBite()
         {
-            return Engine.Drawn.FindAll(drawing => drawing.text == null);
+            for (int i = 0; i < 500 && !Shows("!"); i++) Engine.RunFrame(Step);
+        }
+
+        /// <summary>
+        /// True when the fish's square, the last box drawn, is above the green bar's middle.
+        /// </summary>
+        public static bool FishAboveBar()
+        {
+            List<Drawing> boxes = Engine.Drawn.FindAll(drawing => drawing.text == null);
+            Rect fish = boxes[boxes.Count - 1].rect;
+            Rect green = boxes.Find(box => box.color.r == 0.45f && box.color.g == 0.78f).rect;
+            return fish.y + fish.height * 0.5f < green.y + green.height * 0.5f;
         }
 
         private static void Print(string line)

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Example;
 using MonstrosDoRio;
 using UnityEngine;
 using Xunit;
@@ -8,11 +9,11 @@ namespace Tests
     /// <summary>
     /// Each test loads the plug-in as the loader does, starts the stand-in game and plays it with
     /// the engine's frames, the mouse and the keys, reading what the player sees. Seed 2 makes the
-    /// first prize roll land on a fish.
+    /// first prize roll land on a fish. The clicks and the reading of the screen are the start
+    /// example's.
     /// </summary>
     public class PluginTests
     {
-        private const float Step = 0.02f;
         private const string NoWater = "There is no water there. Look at the water and release the attack.";
         private const string BarHelp = "Hold the left button to rise. Release to fall.";
         private readonly Plugin plugin;
@@ -77,14 +78,14 @@ namespace Tests
         [Fact]
         public void ACastNeedsWaterAndStaminaAndPutsOutTheBobber()
         {
-            Click();
+            Program.Click();
             Assert.Equal(NoWater, Center());
             TurnToWater();
             player.m_stamina = 4f;
-            Click();
+            Program.Click();
             Assert.Equal("Not enough stamina to cast.", Center());
             player.m_stamina = 100f;
-            Click();
+            Program.Click();
             Assert.Equal(95f, player.m_stamina);
             Assert.NotNull(GameObject.Find("BoiaMonstros"));
             Assert.NotNull(GameObject.Find("LinhaMonstros"));
@@ -96,7 +97,7 @@ namespace Tests
             Cast();
             WaitForBite();
             Assert.Equal("Bite! Hold the left button.", Center());
-            for (int i = 0; i < 100; i++) Engine.RunFrame(Step);
+            for (int i = 0; i < 100; i++) Engine.RunFrame(Program.Step);
             Assert.Equal("Too slow. It got away.", Center());
             AssertSceneCleared();
         }
@@ -145,7 +146,7 @@ namespace Tests
             if (how == "Console") Console.m_visible = true;
             if (how == "Rod away") player.RightItem = null;
             if (how == "Disabled") plugin.Config.Bind("General", "Enabled", true, "").Value = false;
-            Engine.RunFrame(Step);
+            Engine.RunFrame(Program.Step);
             Assert.Equal(message ?? before, Center());
             AssertSceneCleared();
         }
@@ -180,8 +181,8 @@ namespace Tests
             Cast();
             WaitForBite();
             Engine.Held.Add(KeyCode.Mouse0);
-            Engine.RunFrame(Step);
-            Assert.True(Shows("Sea serpent"));
+            Engine.RunFrame(Program.Step);
+            Assert.True(Program.Shows("Sea serpent"));
         }
 
         [Fact]
@@ -189,18 +190,18 @@ namespace Tests
         {
             TurnToWater();
             ZoneSystem.instance.m_water.m_liquidType = LiquidType.Tar;
-            Click();
+            Program.Click();
             Assert.Equal(NoWater, Center());
             ZoneSystem.instance.m_water.m_liquidType = LiquidType.Water;
             foreach (float height in new[] { 20f, -7f })
             {
                 player.transform.position = new Vector3(0f, height, 0f);
                 MessageHud.instance.m_centerText = "";
-                Click();
+                Program.Click();
                 Assert.Equal(NoWater, Center());
             }
             player.transform.position = new Vector3(0f, 1f, 0f);
-            Click();
+            Program.Click();
             Assert.Equal(14.6f, GameObject.Find("BoiaMonstros").transform.position.x, 3);
         }
 
@@ -219,25 +220,20 @@ namespace Tests
         }
 
         /// <summary>
-        /// Casts, hooks and plays the round to its end. To win it holds while the fish's square,
-        /// the last box drawn, is above the green bar's middle, and releases otherwise; to lose it
-        /// does the opposite.
+        /// Casts, hooks and plays the round to its end. To win it holds while the fish is above the
+        /// green bar's middle, and releases otherwise; to lose it does the opposite.
         /// </summary>
         private void Play(bool win)
         {
             Cast();
             WaitForBite();
             Engine.Held.Add(KeyCode.Mouse0);
-            Engine.RunFrame(Step);
-            for (int i = 0; i < 5000 && Shows(BarHelp); i++)
+            Engine.RunFrame(Program.Step);
+            for (int i = 0; i < 5000 && Program.Shows(BarHelp); i++)
             {
-                List<Drawing> boxes = Engine.Drawn.FindAll(drawing => drawing.text == null);
-                Rect fish = boxes[boxes.Count - 1].rect;
-                Rect green = boxes.Find(box => box.color.r == 0.45f && box.color.g == 0.78f).rect;
-                bool above = fish.y + fish.height * 0.5f < green.y + green.height * 0.5f;
-                if (above == win) Engine.Held.Add(KeyCode.Mouse0);
+                if (Program.FishAboveBar() == win) Engine.Held.Add(KeyCode.Mouse0);
                 else Engine.Held.Remove(KeyCode.Mouse0);
-                Engine.RunFrame(Step);
+                Engine.RunFrame(Program.Step);
             }
         }
 
@@ -249,26 +245,13 @@ namespace Tests
         private void Cast()
         {
             TurnToWater();
-            Click();
-        }
-
-        private static void Click()
-        {
-            Engine.Held.Add(KeyCode.Mouse0);
-            Engine.RunFrame(Step);
-            Engine.Held.Remove(KeyCode.Mouse0);
-            Engine.RunFrame(Step);
+            Program.Click();
         }
 
         private static void WaitForBite()
         {
-            for (int i = 0; i < 500 && !Shows("!"); i++) Engine.RunFrame(Step);
-            Assert.True(Shows("!"));
-        }
-
-        private static bool Shows(string text)
-        {
-            return Engine.Drawn.Exists(drawing => drawing.text == text);
+            Program.WaitForBite();
+            Assert.True(Program.Shows("!"));
         }
 
         private static string Center()
