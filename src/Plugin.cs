@@ -667,6 +667,8 @@ namespace MonstrosDoRio
             boiaVisivel = null;
             if (peixePulo != null) Object.Destroy(peixePulo);
             peixePulo = null;
+            // The line's material was made for it alone, and destroying the object leaves it behind.
+            if (linha != null && linha.sharedMaterial != null) Object.Destroy(linha.sharedMaterial);
             if (linha != null) Object.Destroy(linha.gameObject);
             linha = null;
         }

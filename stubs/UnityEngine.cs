@@ -248,6 +248,11 @@ namespace UnityEngine
     public class Renderer : Component
     {
         public Material material = new Material(Shader.Find("Standard"));
+
+        public Material sharedMaterial
+        {
+            get { return material; }
+        }
     }
 
     public class LineRenderer : Renderer
