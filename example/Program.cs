@@ -39,13 +39,7 @@ namespace Example
             Engine.Held.Add(KeyCode.Mouse0);
             Engine.RunFrame(Step);
             PrintScreen();
-            while (Shows("Hold the left button to rise. Release to fall."))
-            {
-                if (FishAboveBar()) Engine.Held.Add(KeyCode.Mouse0);
-                else Engine.Held.Remove(KeyCode.Mouse0);
-                Engine.RunFrame(Step);
-            }
-            Engine.Held.Remove(KeyCode.Mouse0);
+            PlayRound(true);
 
             Print("Messages: " + string.Join(" | ", MessageHud.instance.m_feed));
             foreach (ItemDrop.ItemData item in player.GetInventory().GetAllItems())
@@ -90,9 +84,25 @@ namespace Example
         }
 
         /// <summary>
+        /// Plays the minigame while its help is drawn, for up to 100 seconds. To win it holds while
+        /// the fish is above the green bar's middle and releases otherwise; to lose it does the
+        /// opposite.
+        /// </summary>
+        public static void PlayRound(bool win)
+        {
+            for (int i = 0; i < 5000 && Shows("Hold the left button to rise. Release to fall."); i++)
+            {
+                if (FishAboveBar() == win) Engine.Held.Add(KeyCode.Mouse0);
+                else Engine.Held.Remove(KeyCode.Mouse0);
+                Engine.RunFrame(Step);
+            }
+            Engine.Held.Remove(KeyCode.Mouse0);
+        }
+
+        /// <summary>
         /// True when the fish's square, the last box drawn, is above the green bar's middle.
         /// </summary>
-        public static bool FishAboveBar()
+        private static bool FishAboveBar()
         {
             List<Drawing> boxes = Engine.Drawn.FindAll(drawing => drawing.text == null);
             Rect fish = boxes[boxes.Count - 1].rect;

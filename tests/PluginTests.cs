@@ -15,7 +15,6 @@ namespace Tests
     public class PluginTests
     {
         private const string NoWater = "There is no water there. Look at the water and release the attack.";
-        private const string BarHelp = "Hold the left button to rise. Release to fall.";
         private readonly Plugin plugin;
         private readonly Player player;
 
@@ -220,8 +219,7 @@ namespace Tests
         }
 
         /// <summary>
-        /// Casts, hooks and plays the round to its end. To win it holds while the fish is above the
-        /// green bar's middle, and releases otherwise; to lose it does the opposite.
+        /// Casts, hooks and plays the round to its end, to win or to lose.
         /// </summary>
         private void Play(bool win)
         {
@@ -229,12 +227,7 @@ namespace Tests
             WaitForBite();
             Engine.Held.Add(KeyCode.Mouse0);
             Engine.RunFrame(Program.Step);
-            for (int i = 0; i < 5000 && Program.Shows(BarHelp); i++)
-            {
-                if (Program.FishAboveBar() == win) Engine.Held.Add(KeyCode.Mouse0);
-                else Engine.Held.Remove(KeyCode.Mouse0);
-                Engine.RunFrame(Program.Step);
-            }
+            Program.PlayRound(win);
         }
 
         private void TurnToWater()
