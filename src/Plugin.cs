@@ -923,17 +923,17 @@ namespace MonstrosDoRio
             }
 
             // The UI scales with screen height relative to 1080 rows, never below 0.7.
-            float telaAltura = Screen.height / 1080f;
-            if (telaAltura < 0.7f) telaAltura = 0.7f;
+            float escala = Screen.height / 1080f;
+            if (escala < 0.7f) escala = 0.7f;
             if (fase == Fase.Forca)
             {
-                float largura = 280f * telaAltura;
-                float alto = 28f * telaAltura;
+                float largura = 280f * escala;
+                float alto = 28f * escala;
                 float x = (Screen.width - largura) * 0.5f;
-                float y = Screen.height - 160f * telaAltura;
+                float y = Screen.height - 160f * escala;
                 Caixa(new Rect(x, y, largura, alto), new Color(0.05f, 0.08f, 0.1f, 0.85f));
                 Caixa(new Rect(x + 3f, y + 3f, (largura - 6f) * forca, alto - 6f), new Color(0.35f, 0.75f, 0.28f, 0.95f));
-                GUI.Label(new Rect(x, y - 28f * telaAltura, largura, 24f * telaAltura), "Cast strength", estilo);
+                GUI.Label(new Rect(x, y - 28f * escala, largura, 24f * escala), "Cast strength", estilo);
                 return;
             }
 
@@ -958,31 +958,31 @@ namespace MonstrosDoRio
 
             if (fase != Fase.Barra) return;
 
-            float altura = 520f * telaAltura;
-            float larguraBarra = 46f * telaAltura;
-            float x0 = Screen.width - larguraBarra - 110f * telaAltura;
+            float altura = 520f * escala;
+            float larguraBarra = 46f * escala;
+            float x0 = Screen.width - larguraBarra - 110f * escala;
             float y0 = (Screen.height - altura) * 0.5f;
-            float esq = 18f * telaAltura;
+            float esq = 18f * escala;
 
-            Caixa(new Rect(x0 - 16f * telaAltura, y0 - 36f * telaAltura, larguraBarra + esq + 40f * telaAltura, altura + 78f * telaAltura), new Color(0.08f, 0.12f, 0.1f, 0.55f));
-            Caixa(new Rect(x0 - esq - 8f * telaAltura, y0, esq, altura), new Color(0.04f, 0.05f, 0.06f, 0.9f));
+            Caixa(new Rect(x0 - 16f * escala, y0 - 36f * escala, larguraBarra + esq + 40f * escala, altura + 78f * escala), new Color(0.08f, 0.12f, 0.1f, 0.55f));
+            Caixa(new Rect(x0 - esq - 8f * escala, y0, esq, altura), new Color(0.04f, 0.05f, 0.06f, 0.9f));
             Color corNivel = Color.Lerp(new Color(0.75f, 0.22f, 0.16f), new Color(0.32f, 0.78f, 0.28f), progresso);
             float nivelAltura = altura * progresso;
-            Caixa(new Rect(x0 - esq - 8f * telaAltura, y0 + altura - nivelAltura, esq, nivelAltura), corNivel);
+            Caixa(new Rect(x0 - esq - 8f * escala, y0 + altura - nivelAltura, esq, nivelAltura), corNivel);
             Caixa(new Rect(x0, y0, larguraBarra, altura), new Color(0.05f, 0.16f, 0.22f, 0.94f));
             // Track units become pixels. A 118-unit bar on a 520 px track is about 108 px, drawn
             // upward from the bottom.
             float tamanhoVerde = barraH / Pista * altura;
             float yVerde = y0 + altura - barraY / Pista * altura - tamanhoVerde;
             Caixa(new Rect(x0 + 3f, yVerde, larguraBarra - 6f, tamanhoVerde), new Color(0.45f, 0.78f, 0.28f, 0.92f));
-            Caixa(new Rect(x0 + 3f, yVerde, larguraBarra - 6f, 4f * telaAltura), new Color(0.75f, 0.95f, 0.55f, 0.95f));
+            Caixa(new Rect(x0 + 3f, yVerde, larguraBarra - 6f, 4f * escala), new Color(0.75f, 0.95f, 0.55f, 0.95f));
             float yPeixe = y0 + altura - peixeY / Pista * altura;
-            float tamanhoPeixe = 16f * telaAltura;
+            float tamanhoPeixe = 16f * escala;
             // The serpent is drawn green and everything else orange, chosen by the prize name.
             Color corPeixe = nomePremio == "Sea serpent" ? new Color(0.15f, 0.72f, 0.32f) : new Color(0.95f, 0.55f, 0.16f);
             Caixa(new Rect(x0 + (larguraBarra - tamanhoPeixe) * 0.5f, yPeixe - tamanhoPeixe * 0.5f, tamanhoPeixe, tamanhoPeixe), corPeixe);
-            GUI.Label(new Rect(x0 - 80f * telaAltura, y0 - 32f * telaAltura, larguraBarra + 120f * telaAltura, 28f * telaAltura), nomePremio, estilo);
-            GUI.Label(new Rect(x0 - 180f * telaAltura, y0 + altura + 8f * telaAltura, larguraBarra + 280f * telaAltura, 48f * telaAltura), "Hold the left button to rise. Release to fall.", estilo);
+            GUI.Label(new Rect(x0 - 80f * escala, y0 - 32f * escala, larguraBarra + 120f * escala, 28f * escala), nomePremio, estilo);
+            GUI.Label(new Rect(x0 - 180f * escala, y0 + altura + 8f * escala, larguraBarra + 280f * escala, 48f * escala), "Hold the left button to rise. Release to fall.", estilo);
         }
 
         private void Caixa(Rect r, Color c)
