@@ -538,9 +538,9 @@ namespace MonstrosDoRio
             linha.positionCount = 8;
             linha.startWidth = 0.012f;
             linha.endWidth = 0.008f;
-            Shader cor = Shader.Find("Sprites/Default");
-            if (cor == null) cor = Shader.Find("Legacy Shaders/Particles/Alpha Blended");
-            if (cor != null) linha.material = new Material(cor);
+            Shader shader = Shader.Find("Sprites/Default");
+            if (shader == null) shader = Shader.Find("Legacy Shaders/Particles/Alpha Blended");
+            if (shader != null) linha.material = new Material(shader);
             linha.startColor = new Color(0.9f, 0.9f, 0.82f);
             linha.endColor = linha.startColor;
             AcharVara(jogador);
@@ -628,8 +628,8 @@ namespace MonstrosDoRio
             }
 
             // Without a rod tip, the line starts 1.4 units above the player's feet.
-            Vector3 agulha = jogador.transform.position + Vector3.up * 1.4f;
-            if (pontaVara != null) agulha = pontaVara.position;
+            Vector3 inicioLinha = jogador.transform.position + Vector3.up * 1.4f;
+            if (pontaVara != null) inicioLinha = pontaVara.position;
             if (linha != null)
             {
                 float flacidez = (1f - tencao) * 0.85f;
@@ -639,7 +639,7 @@ namespace MonstrosDoRio
                     // sag is greatest at the midpoint: 0.85 units slack at tension 0, straight at
                     // tension 1.
                     float parte = i / 7f;
-                    Vector3 ponto = Vector3.Lerp(agulha, boiaViva, parte);
+                    Vector3 ponto = Vector3.Lerp(inicioLinha, boiaViva, parte);
                     ponto.y -= Mathf.Sin(parte * Mathf.PI) * flacidez;
                     linha.SetPosition(i, ponto);
                 }
@@ -859,8 +859,8 @@ namespace MonstrosDoRio
                 db.m_recipes.Add(vanilla);
                 // UpdateRegisters is looked up with both public and non-public flags and skipped
                 // if it is not found.
-                MethodInfo ponto = typeof(ObjectDB).GetMethod("UpdateRegisters", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                if (ponto != null) ponto.Invoke(db, null);
+                MethodInfo metodo = typeof(ObjectDB).GetMethod("UpdateRegisters", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                if (metodo != null) metodo.Invoke(db, null);
             }
             vanilla.m_enabled = true;
             Receita = vanilla;
@@ -1049,9 +1049,9 @@ namespace MonstrosDoRio
             }
             else
             {
-                Recipe invent = ReceitaDaBancada(bancada);
-                if (invent == null) return;
-                lista.Insert(0, invent);
+                Recipe compartilhada = ReceitaDaBancada(bancada);
+                if (compartilhada == null) return;
+                lista.Insert(0, compartilhada);
                 AvisarLista();
             }
         }
