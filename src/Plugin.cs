@@ -374,9 +374,8 @@ namespace MonstrosDoRio
         {
             // Example: serpent 0.94 at skill 0.5 gives 0.94 * 0.8 = 0.752, and the bar is 184 -
             // 122 * 0.752 + 26 ≈ 118 units tall. The floor of 0.15 keeps some loss rate.
-            float desconto = dificuldade * (1f - habilidade * 0.4f);
-            if (desconto < 0.15f) desconto = 0.15f;
-            dificuldade = desconto;
+            dificuldade *= 1f - habilidade * 0.4f;
+            if (dificuldade < 0.15f) dificuldade = 0.15f;
             barraH = Mathf.Lerp(184f, 62f, dificuldade) + habilidade * 52f;
             if (barraH > 240f) barraH = 240f;
             if (barraH < 56f) barraH = 56f;
